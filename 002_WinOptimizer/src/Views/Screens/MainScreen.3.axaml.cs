@@ -1,0 +1,89 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Media.Immutable;
+
+namespace WinOptimizer.Views.Screens;
+
+public partial class MainScreen : UserControl
+{
+    public MainScreen()
+    {
+        // Must run before anything reads named parts or bindings from the markup; until it runs
+        // the control has no visual tree.
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    private static IControlTemplate CreatePrimaryBorderTemplate()
+    {
+        return new FuncControlTemplate<ContentControl>((control, scope) =>
+        {
+            var border = new Border { Name = "PART_PrimaryBorder" };
+            // Registering the name in the scope lets styles and code find the part by name.
+            scope.Register("PART_PrimaryBorder", border);
+            // Only background and corner radius are forwarded, so any border brush or thickness
+            // set on the control has no effect in this plain frame.
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+            border.Child = CreateContentPresenter();
+            return border;
+        });
+    }
+
+    private static IControlTemplate CreateSecondaryBorderTemplate()
+    {
+        return new FuncControlTemplate<ContentControl>((control, scope) =>
+        {
+            var border = new Border { Name = "PART_SecondaryBorder" };
+            scope.Register("PART_SecondaryBorder", border);
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+            // Brush and thickness come from the control itself; with either unset, no outline is
+            // drawn.
+            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
+            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
+            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+            border.Child = CreateContentPresenter();
+            return border;
+        });
+    }
+
+    /// <summary>
+    /// Both frames share this presenter, so content, its template and alignment follow the
+    /// templated control the same way in each.
+    /// </summary>
+    private static ContentPresenter CreateContentPresenter()
+    {
+        var presenter = new ContentPresenter();
+        presenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
+        presenter.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(ContentControl.ContentTemplateProperty));
+        presenter.Bind(Layoutable.HorizontalAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty));
+        presenter.Bind(Layoutable.VerticalAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty));
+        // Foreground is inherited, so setting it on the presenter passes the templated control's
+        // text colour down to plain text content.
+        presenter.Bind(TextBlock.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
+        return presenter;
+    }
+
+    private static IDataTemplate CreateTextTemplate(string textPath)
+    {
+        return new FuncDataTemplate<object>((item, scope) =>
+        {
+            var text = new TextBlock
+            {
+                FontSize = 13.5,
+                FontWeight = FontWeight.SemiBold,
+                Foreground = new ImmutableSolidColorBrush(0xFF0B1224),
+                TextTrimming = TextTrimming.CharacterEllipsis
+            };
+            // The path resolves against each item's data context; a missing property leaves the
+            // text empty.
+            text.Bind(TextBlock.TextProperty, new Binding(textPath));
+            return text;
+        });
+    }
+}
