@@ -16,10 +16,10 @@ namespace WinOptimizer.Views.Screens;
 
 public partial class MainScreen : UserControl
 {
-    public MainScreen()
-    {
-        InitializeComponent();
-    }
+    // The parts that OnAnimTick animates, found through the name scope InitializeComponent sets.
+    private Image MascotImage => this.FindControl<Image>("MascotImage")!;
+    private Border AmbientWash => this.FindControl<Border>("AmbientWash")!;
+    private Ellipse OnlineDot => this.FindControl<Ellipse>("OnlineDot")!;
 
     /// <summary>
     /// OnPropertyChanged also calls UpdateAmbientWash for DataContextProperty, so one change can
@@ -227,7 +227,7 @@ public partial class MainScreen : UserControl
                 new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
                 new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center),
                 new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-                new Setter(TemplatedControl.TemplateProperty, CreatePrimaryButtonTemplate())
+                new Setter(TemplatedControl.TemplateProperty, CreatePrimaryBorderTemplate())
             }
         });
 
@@ -292,7 +292,7 @@ public partial class MainScreen : UserControl
                 new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
                 new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center),
                 new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-                new Setter(TemplatedControl.TemplateProperty, CreateSecondaryButtonTemplate())
+                new Setter(TemplatedControl.TemplateProperty, CreateSecondaryBorderTemplate())
             }
         });
 
@@ -841,7 +841,7 @@ public partial class MainScreen : UserControl
             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedInstallChoice"),
             MaxHeight = 112,
             HorizontalAlignment = HorizontalAlignment.Stretch,
-            ItemTemplate = CreateInstallChoiceTemplate()
+            ItemTemplate = CreateTextTemplate(nameof(WindowsInstallChoice.DisplayName))
         };
         choiceList.Classes.Add("windowsChoiceList");
 

@@ -12,13 +12,6 @@ namespace WinOptimizer.Views.Screens;
 
 public partial class MainScreen : UserControl
 {
-    public MainScreen()
-    {
-        // Must run before anything reads named parts or bindings from the markup; until it runs
-        // the control has no visual tree.
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private static IControlTemplate CreatePrimaryBorderTemplate()
     {
         return new FuncControlTemplate<ContentControl>((control, scope) =>
@@ -28,8 +21,8 @@ public partial class MainScreen : UserControl
             scope.Register("PART_PrimaryBorder", border);
             // Only background and corner radius are forwarded, so any border brush or thickness
             // set on the control has no effect in this plain frame.
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
-            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
+            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty), BindingPriority.Template);
             border.Child = CreateContentPresenter();
             return border;
         });
@@ -41,12 +34,12 @@ public partial class MainScreen : UserControl
         {
             var border = new Border { Name = "PART_SecondaryBorder" };
             scope.Register("PART_SecondaryBorder", border);
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
             // Brush and thickness come from the control itself; with either unset, no outline is
             // drawn.
-            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
-            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
-            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+            border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty), BindingPriority.Template);
+            border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
+            border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty), BindingPriority.Template);
             border.Child = CreateContentPresenter();
             return border;
         });
@@ -59,13 +52,13 @@ public partial class MainScreen : UserControl
     private static ContentPresenter CreateContentPresenter()
     {
         var presenter = new ContentPresenter();
-        presenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
-        presenter.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(ContentControl.ContentTemplateProperty));
-        presenter.Bind(Layoutable.HorizontalAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty));
-        presenter.Bind(Layoutable.VerticalAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty));
+        presenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty), BindingPriority.Template);
+        presenter.Bind(ContentPresenter.ContentTemplateProperty, new TemplateBinding(ContentControl.ContentTemplateProperty), BindingPriority.Template);
+        presenter.Bind(Layoutable.HorizontalAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty), BindingPriority.Template);
+        presenter.Bind(Layoutable.VerticalAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty), BindingPriority.Template);
         // Foreground is inherited, so setting it on the presenter passes the templated control's
         // text colour down to plain text content.
-        presenter.Bind(TextBlock.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
+        presenter.Bind(TextBlock.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty), BindingPriority.Template);
         return presenter;
     }
 
