@@ -95,7 +95,13 @@ public partial class MainWindowViewModel
             InstallChoices.Add(choice);
         }
 
-        SelectedInstallChoice = InstallChoices.Where(IsCompatible).OrderByDescending(c => c.IsRecommended).FirstOrDefault();
+        // Among the recommended, the current family and then the current edition (its caption's
+        // last word, such as Pro) come first.
+        SelectedInstallChoice = InstallChoices.Where(IsCompatible)
+            .OrderByDescending(c => c.IsRecommended)
+            .ThenByDescending(c => c.Version == currentFamily)
+            .ThenByDescending(c => report.WindowsCaption.EndsWith(c.DisplayName.Split(' ').Last(), StringComparison.OrdinalIgnoreCase))
+            .FirstOrDefault();
     }
 
     private static bool IsCompatible(WindowsInstallChoice choice) => choice.IsBootCompatible && choice.IsLanguageCompatible;
