@@ -42,7 +42,7 @@ public class FlowTests
         Assert.True(vm.CanActivate);
         await vm.ActivateCommand.ExecuteAsync(null);
         Assert.Equal(["/api/activate"], machine.Cdn.Requested);
-        Assert.Equal("The code was not accepted. Unknown code.", vm.ActivationMessage);
+        Assert.Equal("The code was not accepted.", vm.ActivationMessage);
         Assert.True(vm.HasActivationMessage);
         Assert.False(vm.MainMenu.IsProOrOwner);
         Assert.IsType<ActivationScreen>(window.Content);
@@ -191,7 +191,7 @@ public class FlowTests
         var vlc = vm.AvailableApps.Single(a => a.Data.Id == "vlc");
         chrome.IsSelected = sevenZip.IsSelected = vlc.IsSelected = true;
         vm.RefreshAppSelectionText();
-        Assert.Equal("Selected: 3", vm.AppSelectionCountText);
+        Assert.Equal("3/15", vm.AppSelectionCountText);
         await vm.InstallSelectedAppsCommand.ExecuteAsync(null);
 
         Assert.Equal("✗ Failed", chrome.Status);

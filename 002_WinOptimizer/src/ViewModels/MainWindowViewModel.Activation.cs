@@ -52,10 +52,8 @@ public partial class MainWindowViewModel
         {
             using var response = await _http.PostAsJsonAsync(Settings.LicenseServerUri,
                 new { code = ActivationDigits, machine = Environment.MachineName });
-            var answer = response.Content.Headers.ContentType?.MediaType == "application/json"
-                ? await response.Content.ReadFromJsonAsync<LicenseAnswer>()
-                : null;
-            if (response.IsSuccessStatusCode && answer?.Accepted == true)
+            var answer = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<LicenseAnswer>() : null;
+            if (answer?.Accepted == true)
             {
                 MainMenu.IsProOrOwner = answer.IsProOrOwner;
                 IsActivating = false;
@@ -63,8 +61,7 @@ public partial class MainWindowViewModel
                 return;
             }
             ActivationMessage = T("Код не прийнято.", "Код не принят.", "The code was not accepted.",
-                "Kod nie został przyjęty.", "Kód nebyl přijat.")
-                + (string.IsNullOrWhiteSpace(answer?.Message) ? "" : " " + answer.Message);
+                "Kod nie został przyjęty.", "Kód nebyl přijat.");
         }
         catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or JsonException
             or InvalidOperationException or UriFormatException or NotSupportedException)
@@ -81,5 +78,5 @@ public partial class MainWindowViewModel
         }
     }
 
-    private sealed record LicenseAnswer(bool Accepted, bool IsProOrOwner, string? Message);
+    private sealed record LicenseAnswer(bool Accepted, bool IsProOrOwner);
 }

@@ -90,9 +90,8 @@ public partial class MainWindowViewModel
             CurrentScreen = AppScreen.Completed;
     }
 
-    public string AppSelectionCountText => T("Обрано: ", "Выбрано: ", "Selected: ", "Wybrano: ", "Vybráno: ") + AvailableApps.Count(a => a.IsSelected);
-    public string AppSelectionText => T("Натисніть на плитку, щоб обрати або зняти.", "Нажмите на плитку, чтобы выбрать или снять.",
-        "Tap a tile to select or clear it.", "Kliknij kafelek, aby go zaznaczyć lub odznaczyć.", "Klepnutím na dlaždici ji vyberete nebo zrušíte.");
+    public string AppSelectionCountText => $"{AvailableApps.Count(a => a.IsSelected)}/{AvailableApps.Count}";
+    public string AppSelectionText => T("обрано програм", "выбрано программ", "apps selected", "wybrane aplikacje", "vybrané aplikace");
     public string AppInstallTitle => T("Встановіть потрібні програми", "Установите нужные программы", "Install your apps",
         "Zainstaluj potrzebne aplikacje", "Nainstalujte potřebné aplikace");
     public string AppInstallSubtitle => T("Оберіть програми — Flow встановить їх по черзі.", "Выберите программы — Flow установит их по очереди.",
@@ -115,8 +114,7 @@ public partial class MainWindowViewModel
             "Oto co Flow zrobił w tej sesji.", "Toto Flow udělal v této relaci."),
         StatAppliedLabel: T("Програми", "Программы", "Apps", "Aplikacje", "Aplikace"),
         StatAppliedValue: _appsInstalled.ToString(),
-        StatAppliedSubtitle: T("встановлено · файлів чернетки: ", "установлено · файлов черновика: ", "installed · draft files: ",
-            "zainstalowano · pliki robocze: ", "nainstalováno · soubory konceptu: ") + (Artifacts?.Files.Count ?? 0),
+        StatAppliedSubtitle: T("встановлено", "установлено", "installed", "zainstalowano", "nainstalováno"),
         StatRemovedLabel: T("Антивіруси", "Антивирусы", "Antivirus", "Antywirusy", "Antiviry"),
         StatRemovedValue: Antiviruses.Count(a => a.IsRemoved).ToString(),
         StatRemovedSubtitle: T("видалено", "удалено", "removed", "usunięto", "odebráno"),

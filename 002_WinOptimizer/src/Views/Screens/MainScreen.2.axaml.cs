@@ -963,6 +963,7 @@ public partial class MainScreen : UserControl
         {
             [Grid.ColumnProperty] = 0,
             Height = 44,
+            HorizontalAlignment = HorizontalAlignment.Stretch,
             [!Button.CommandProperty] = new Binding("CancelConfirmationCommand"),
             Content = new TextBlock
             {
@@ -981,6 +982,7 @@ public partial class MainScreen : UserControl
         {
             [Grid.ColumnProperty] = 2,
             Height = 44,
+            HorizontalAlignment = HorizontalAlignment.Stretch,
             [!Button.CommandProperty] = new Binding("ConfirmCommand"),
             Content = new TextBlock
             {
