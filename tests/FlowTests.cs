@@ -53,8 +53,12 @@ public class FlowTests
     {
         using var machine = new TestMachine();
         var (vm, window) = Open(machine);
+        var shown = new List<string>();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.StatusText)) shown.Add(vm.StatusText); };
         await vm.StartAnalysisAsync();
 
+        Assert.Contains("Checking network drivers…", shown);
+        Assert.Contains("Loading the Windows image list…", shown);
         Assert.IsType<MainScreen>(window.Content);
         Assert.Equal("Microsoft Windows 10 Pro", vm.SystemName);
         Assert.Equal("Professional", vm.EditionBadgeText);

@@ -7,6 +7,7 @@ then read and change, so edits to the description take effect after that copy is
 import json
 import os
 import shutil
+import sys
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 SOURCE = os.environ.get("WINFLOW_MACHINE") or os.path.join(HERE, "machine.json")
@@ -17,8 +18,12 @@ def load():
     if not os.path.exists(STATE):
         os.makedirs(os.path.dirname(STATE) or ".", exist_ok=True)
         shutil.copyfile(SOURCE, STATE)
-    with open(STATE, encoding="utf-8") as f:
-        return json.load(f)
+    try:
+        with open(STATE, encoding="utf-8") as f:
+            return json.load(f)
+    except ValueError as error:
+        print(f"The machine state {STATE} cannot be read: {error}", file=sys.stderr)
+        sys.exit(1)
 
 
 def save(machine):

@@ -18,6 +18,8 @@ public partial class MainWindowViewModel
     // Issues the user chose to continue past, by code.
     private readonly HashSet<string> _dismissedIssues = [];
 
+    partial void OnAnalysisStatusChanged(string value) => OnPropertyChanged(nameof(StatusText));
+
     public CleanReinstallSystemReport? Report { get; private set; }
     public WindowsImageManifest? Manifest { get; private set; }
     public ObservableCollection<AntivirusItemViewModel> Antiviruses { get; } = [];
