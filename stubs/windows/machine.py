@@ -1,8 +1,8 @@
 """Stand-in for the Windows host: the state of one PC, kept outside the repository.
 
-machine.json (or the file WINFLOW_MACHINE names) describes the PC; the first call copies it to
+machine.json (or the file WINFLOW_MACHINE names) describes the PC; it is copied to
 WINFLOW_MACHINE_STATE (default ~/.local/state/winflow/machine.json), which powershell and winget
-then read and change, so edits to the description take effect after that copy is removed.
+then read and change. Editing the description replaces that copy at the next call.
 """
 import json
 import os
@@ -15,7 +15,7 @@ STATE = os.environ.get("WINFLOW_MACHINE_STATE") or os.path.expanduser("~/.local/
 
 
 def load():
-    if not os.path.exists(STATE):
+    if not os.path.exists(STATE) or os.path.getmtime(SOURCE) > os.path.getmtime(STATE):
         os.makedirs(os.path.dirname(STATE) or ".", exist_ok=True)
         shutil.copyfile(SOURCE, STATE)
     try:
