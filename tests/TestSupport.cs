@@ -61,7 +61,7 @@ public sealed class TestMachine : IDisposable
         var settings = new AppSettings { LicenseServerUri = "https://licence.test/api/activate", ImageManifestUri = StubManifestUri };
         settings.CleanReinstallFeatureFlags.EnableWindowsImageDownload = download;
         var http = new HttpClient(Cdn);
-        return new MainWindowViewModel(settings, null, http,
+        return new MainWindowViewModel(settings, http,
             new WindowsImageManifestTrustService(http, Path.Combine(Folder, "cache")), Path.Combine(Folder, "data"));
     }
 

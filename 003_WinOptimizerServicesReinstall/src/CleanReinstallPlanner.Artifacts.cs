@@ -99,10 +99,10 @@ public sealed partial class CleanReinstallPlanner
                 result.Errors.Add("Missing artifact: " + file.RelativePath);
                 continue;
             }
-            var text = await File.ReadAllTextAsync(file.FullPath, ct).ConfigureAwait(false);
-            if (Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(text))) != file.Sha256)
+            var bytes = await File.ReadAllBytesAsync(file.FullPath, ct).ConfigureAwait(false);
+            if (Convert.ToHexStringLower(SHA256.HashData(bytes)) != file.Sha256)
                 result.Errors.Add("Artifact changed after writing: " + file.RelativePath);
-            if (plan.Options.HasProductKey && text.Contains(plan.Options.ProductKey!, StringComparison.OrdinalIgnoreCase))
+            if (plan.Options.HasProductKey && Encoding.UTF8.GetString(bytes).Contains(plan.Options.ProductKey!, StringComparison.OrdinalIgnoreCase))
                 result.Errors.Add("Artifact holds the product key: " + file.RelativePath);
         }
         var listHash = Convert.ToHexStringLower(SHA256.HashData(await File.ReadAllBytesAsync(set.ManifestPath, ct).ConfigureAwait(false)));
@@ -113,9 +113,10 @@ public sealed partial class CleanReinstallPlanner
         return result;
     }
 
+    private static string E(string value) => SecurityElement.Escape(value) ?? "";
+
     private static string UnattendXml(CleanReinstallOptions o)
     {
-        string E(string value) => SecurityElement.Escape(value) ?? "";
         var setupLanguage = E(string.IsNullOrWhiteSpace(o.SetupLanguage) ? o.Language : o.SetupLanguage);
         return $"""
             <?xml version="1.0" encoding="utf-8"?>
@@ -147,7 +148,6 @@ public sealed partial class CleanReinstallPlanner
 
     private static string OobeXml(CleanReinstallOptions o)
     {
-        string E(string value) => SecurityElement.Escape(value) ?? "";
         return $"""
             <?xml version="1.0" encoding="utf-8"?>
             <FirstExperience>

@@ -40,8 +40,7 @@ public sealed partial class CleanReinstallPlanner
 
         if (imageManifest is not null)
         {
-            var edition = imageManifest.Editions.FirstOrDefault(e => e.Id.Equals(plan.Options.Edition, StringComparison.OrdinalIgnoreCase))
-                ?? imageManifest.Editions.FirstOrDefault(e => e.IsDefault);
+            var (edition, images, packs) = SelectImages(imageManifest, plan.Options);
             if (edition is null)
             {
                 staging.Warnings.Add($"The image manifest has no edition {plan.Options.Edition}.");
@@ -50,7 +49,7 @@ public sealed partial class CleanReinstallPlanner
             {
                 string LocalPath(string relativePath) => imageVerification?.Files
                     .FirstOrDefault(s => s.File.RelativePath.Equals(relativePath, StringComparison.OrdinalIgnoreCase))?.LocalPath ?? "";
-                foreach (var image in imageManifest.Files.Where(f => f.ImageId == edition.ImageId))
+                foreach (var image in images)
                 {
                     staging.Files.Add(new CleanReinstallStagingFile
                     {
@@ -59,8 +58,7 @@ public sealed partial class CleanReinstallPlanner
                         ExpectedSha256 = image.Sha256, ImageId = image.ImageId, Role = image.Role.ToString()
                     });
                 }
-                foreach (var pack in imageManifest.LanguagePacks.Where(p => p.ImageId == edition.ImageId
-                    && p.LanguageTag.Equals(plan.Options.Language, StringComparison.OrdinalIgnoreCase)))
+                foreach (var pack in packs)
                 {
                     staging.Files.Add(new CleanReinstallStagingFile
                     {
@@ -91,5 +89,23 @@ public sealed partial class CleanReinstallPlanner
             : plan.BlockerCount > 0 ? plan.NonExecutableReason
             : "Staging could be prepared.";
         return staging;
+    }
+
+    /// <summary>
+    /// What the chosen install needs from a manifest: the edition of the options (by id, else the
+    /// default one), its image files and the language packs of the chosen language. The staging
+    /// dry run and the download check both take their files from here, so they always agree.
+    /// </summary>
+    public static (WindowsImageEdition? Edition, List<WindowsImageFile> Files, List<WindowsImageLanguagePack> Packs) SelectImages(
+        WindowsImageManifest manifest, CleanReinstallOptions options)
+    {
+        var edition = manifest.Editions.FirstOrDefault(e => e.Id.Equals(options.Edition, StringComparison.OrdinalIgnoreCase))
+            ?? manifest.Editions.FirstOrDefault(e => e.IsDefault);
+        if (edition is null)
+            return (null, [], []);
+        return (edition,
+            manifest.Files.Where(f => f.ImageId == edition.ImageId).ToList(),
+            manifest.LanguagePacks.Where(p => p.ImageId == edition.ImageId
+                && p.LanguageTag.Equals(options.Language, StringComparison.OrdinalIgnoreCase)).ToList());
     }
 }

@@ -1,8 +1,4 @@
-using System.Security;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using WinOptimizer.Core.Enums;
 using WinOptimizer.Core.Interfaces;
 using WinOptimizer.Core.Models.Reinstall;

@@ -107,7 +107,10 @@ public partial class MainWindowViewModel
     public bool CanGoNext => !IsInstallingApps;
     public bool ShowLogEntry => InstallLog.Count > 0;
 
-    public SessionModules Modules => new(new CompletedActionsSummary(
+    public SessionModules Modules => new(BuildCompletedActions(DateTime.UtcNow - _sessionStartedUtc));
+
+    // The session time is read once, so its minutes and seconds come from the same moment.
+    private CompletedActionsSummary BuildCompletedActions(TimeSpan session) => new(
         PillPrimaryText: T("Готово", "Готово", "Done", "Gotowe", "Hotovo"),
         ScreenTitleText: T("Усе готово", "Всё готово", "All done", "Wszystko gotowe", "Vše hotovo"),
         ScreenSubtitleText: T("Ось що Flow зробив за цю сесію.", "Вот что Flow сделал за эту сессию.", "Here is what Flow did this session.",
@@ -122,11 +125,11 @@ public partial class MainWindowViewModel
         StatModulesValue: $"{_stagesCompleted}/{SessionStages}",
         StatModulesSubtitle: T("завершено", "завершено", "completed", "ukończono", "dokončeno"),
         StatSessionLabel: T("Сесія", "Сессия", "Session", "Sesja", "Relace"),
-        StatSessionValue: $"{(int)(DateTime.UtcNow - _sessionStartedUtc).TotalMinutes:00}:{(DateTime.UtcNow - _sessionStartedUtc).Seconds:00}",
+        StatSessionValue: $"{(int)session.TotalMinutes:00}:{session.Seconds:00}",
         StatSessionSubtitle: T("хв:с", "мин:с", "min:sec", "min:s", "min:s"),
         LogEntryMessage: InstallLog.LastOrDefault()?.Text ?? "",
         LogEntrySubtext: T("Останній крок підготовки", "Последний шаг подготовки", "Last preparation step", "Ostatni krok przygotowania", "Poslední krok přípravy"),
-        CloseButtonText: T("Закрити", "Закрыть", "Close", "Zamknij", "Zavřít")));
+        CloseButtonText: T("Закрити", "Закрыть", "Close", "Zamknij", "Zavřít"));
 
     public string SummaryActionsText => T("Підготовлено файлів: ", "Подготовлено файлов: ", "Files prepared: ", "Przygotowane pliki: ", "Připravené soubory: ")
         + (Artifacts?.Files.Count ?? 0) + " · " + T("програм: ", "программ: ", "apps: ", "aplikacje: ", "aplikace: ") + _appsInstalled;

@@ -28,17 +28,12 @@ public partial class MainWindowViewModel
     public async Task<WindowsImageVerificationResult> VerifyImagesAsync(WindowsImageManifest manifest)
     {
         var result = new WindowsImageVerificationResult { DownloadRoot = DownloadRoot };
-        var edition = manifest.Editions.FirstOrDefault(e => e.Id == Options.Edition) ?? manifest.Editions.FirstOrDefault(e => e.IsDefault);
-        if (edition is null)
-            return result;
-        var files = manifest.Files.Where(f => f.ImageId == edition.ImageId).ToList();
-        files.AddRange(manifest.LanguagePacks
-            .Where(p => p.ImageId == edition.ImageId && p.LanguageTag.Equals(Options.Language, StringComparison.OrdinalIgnoreCase))
-            .Select(p => new WindowsImageFile
-            {
-                Id = p.FileName, ImageId = p.ImageId, Role = WindowsImageFileRole.LanguagePack, FileName = p.FileName,
-                RelativePath = p.RelativePath, Uri = p.Uri, Sha256 = p.Sha256, SizeBytes = p.SizeBytes
-            }));
+        var (_, files, packs) = CleanReinstallPlanner.SelectImages(manifest, Options);
+        files.AddRange(packs.Select(p => new WindowsImageFile
+        {
+            Id = p.FileName, ImageId = p.ImageId, Role = WindowsImageFileRole.LanguagePack, FileName = p.FileName,
+            RelativePath = p.RelativePath, Uri = p.Uri, Sha256 = p.Sha256, SizeBytes = p.SizeBytes
+        }));
         foreach (var file in files)
         {
             var status = new WindowsImageFileStatus

@@ -56,14 +56,13 @@ public partial class MainWindowViewModel : ViewModelBase
 
     public MainWindowViewModel(
         AppSettings settings,
-        ICleanReinstallPlanner? planner = null,
         HttpClient? http = null,
         WindowsImageManifestTrustService? trust = null,
         string? dataRoot = null)
     {
         Settings = settings;
         _http = http ?? new HttpClient();
-        _planner = planner ?? new CleanReinstallPlanner();
+        _planner = new CleanReinstallPlanner();
         _trust = trust ?? new WindowsImageManifestTrustService();
         _appInstaller = new AppInstallerService();
         var common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);

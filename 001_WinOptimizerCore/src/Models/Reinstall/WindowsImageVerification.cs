@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using WinOptimizer.Core.Enums;
 
 namespace WinOptimizer.Core.Models.Reinstall;
@@ -28,6 +27,4 @@ public class WindowsImageVerificationResult
 {
     public string DownloadRoot { get; set; } = "";
     public List<WindowsImageFileStatus> Files { get; set; } = [];
-
-    public bool AllVerified => Files.All(file => file.Exists && file.SizeMatches && file.HashMatches);
 }
