@@ -126,7 +126,7 @@ public partial class InstallPhase1Screen : UserControl
         {
             // Linear projection from the average rate so far. At 30 s elapsed and 20%, 30 / 20 *
             // 80 gives 120 s left. The percent > 0 guard above keeps this from dividing by zero.
-            var estimated = elapsed / percent * (100.0 - percent);
+            var estimated = t / percent * (100.0 - percent);
             EtaText.Text = _vm?.FormatEtaText(estimated) ?? "~...";
         }
         else if (percent >= 100)

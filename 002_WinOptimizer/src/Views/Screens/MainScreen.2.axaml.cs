@@ -1118,6 +1118,7 @@ public partial class MainScreen : UserControl
     /// </summary>
     private static Bitmap LoadBitmap(string uri)
     {
-        return new Bitmap(AssetLoader.Open(new Uri(uri)));
+        using var stream = AssetLoader.Open(new Uri(uri));
+        return new Bitmap(stream);
     }
 }
