@@ -18,8 +18,8 @@ python3 "$HERE/cdn/server.py" 8443 "$RUN/cdn.crt" "$RUN/cdn.key" & CDN=$!
 trap 'kill $LICENCE $CDN 2>/dev/null || true' EXIT
 sleep 1
 
-dotnet build "$ROOT/002_WinOptimizer/WinFlow.csproj" -v q -nologo >/dev/null
+dotnet build "$ROOT/WinOptimizer/WinFlow.csproj" -v q -nologo >/dev/null
 PATH="$HERE/windows:$PATH" \
 SSL_CERT_FILE="$RUN/trust.pem" \
 WINOPTIMIZER_SETTINGS="$HERE/appsettings.json" \
-  dotnet run --no-build --project "$ROOT/002_WinOptimizer/WinFlow.csproj" -- "$@"
+  dotnet run --no-build --project "$ROOT/WinOptimizer/WinFlow.csproj" -- "$@"

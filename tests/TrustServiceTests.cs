@@ -12,7 +12,7 @@ public class TrustServiceTests : IDisposable
     private readonly string _cache = Directory.CreateTempSubdirectory("winflow-trust").FullName;
     private readonly CdnHandler _handler = new();
     private static readonly byte[] StubSigned = File.ReadAllBytes(Path.Combine(TestMachine.Root, "stubs", "cdn", "manifest.signed.json"));
-    private static readonly byte[] BundledSigned = File.ReadAllBytes(Path.Combine(TestMachine.Root, "003_WinOptimizerServicesReinstall", "WindowsImageManifest.signed.json"));
+    private static readonly byte[] BundledSigned = File.ReadAllBytes(Path.Combine(TestMachine.Root, "WinOptimizer.Services", "WindowsImageManifest.signed.json"));
 
     public void Dispose() => Directory.Delete(_cache, true);
 
