@@ -25,14 +25,14 @@ public partial class MainScreen : UserControl
     /// OnPropertyChanged also calls UpdateAmbientWash for DataContextProperty, so one change can
     /// refresh the wash twice. That is harmless because the method sets the same values each time.
     /// </summary>
-    protected override void OnDataContextChanged(System.EventArgs e)
+    protected override void OnDataContextChanged(EventArgs e)
     {
         base.OnDataContextChanged(e);
         // The wash can depend on the new view model's flag.
         UpdateAmbientWash();
     }
 
-    protected override void OnPropertyChanged(Avalonia.AvaloniaPropertyChangedEventArgs change)
+    protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
     {
         base.OnPropertyChanged(change);
 
@@ -227,7 +227,7 @@ public partial class MainScreen : UserControl
                 new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
                 new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center),
                 new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-                new Setter(TemplatedControl.TemplateProperty, CreatePrimaryBorderTemplate())
+                new Setter(TemplatedControl.TemplateProperty, CreatePrimaryButtonTemplate())
             }
         });
 
@@ -292,7 +292,7 @@ public partial class MainScreen : UserControl
                 new Setter(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
                 new Setter(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center),
                 new Setter(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
-                new Setter(TemplatedControl.TemplateProperty, CreateSecondaryBorderTemplate())
+                new Setter(TemplatedControl.TemplateProperty, CreateSecondaryButtonTemplate())
             }
         });
 

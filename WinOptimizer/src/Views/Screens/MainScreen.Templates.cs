@@ -4,7 +4,6 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 
@@ -12,7 +11,7 @@ namespace WinOptimizer.Views.Screens;
 
 public partial class MainScreen : UserControl
 {
-    private static IControlTemplate CreatePrimaryBorderTemplate()
+    private static IControlTemplate CreatePrimaryButtonTemplate()
     {
         return new FuncControlTemplate<ContentControl>((control, scope) =>
         {
@@ -28,7 +27,7 @@ public partial class MainScreen : UserControl
         });
     }
 
-    private static IControlTemplate CreateSecondaryBorderTemplate()
+    private static IControlTemplate CreateSecondaryButtonTemplate()
     {
         return new FuncControlTemplate<ContentControl>((control, scope) =>
         {
