@@ -1,7 +1,6 @@
 using Avalonia.Headless.XUnit;
 using WinOptimizer.Core.Models.Reinstall;
 using WinOptimizer.Services.Reinstall;
-using WinOptimizer.ViewModels;
 using WinOptimizer.Views;
 using WinOptimizer.Views.Screens;
 using Xunit;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using WinOptimizer.Core.Models.Reinstall;
-using WinOptimizer.Services;
 
 namespace WinOptimizer.Services.Reinstall;
 

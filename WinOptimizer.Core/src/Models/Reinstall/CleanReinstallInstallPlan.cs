@@ -1,7 +1,6 @@
 using WinOptimizer.Core.Enums;
 using System;
 using System.Collections.Generic;
-using System.Text.Json.Serialization;
 
 namespace WinOptimizer.Core.Models.Reinstall;
 
