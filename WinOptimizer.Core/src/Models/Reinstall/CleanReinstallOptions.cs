@@ -30,7 +30,7 @@ public class CleanReinstallOptions
     public bool RequireNetworkDriverSafetyPack { get; set; } = true;
     public bool TreatMissingNetworkDriverBackupAsBlocker { get; set; } = true;
     /// <summary>
-    /// Default staging need is 25 GiB: 25 × 1024³ = 26,843,590,400 bytes.
+    /// Default staging need is 25 GiB: 25 × 1024³ = 26,843,545,600 bytes.
     /// </summary>
     public long RequiredStagingBytes { get; set; } = 25L * 1024 * 1024 * 1024;
     public bool DestructiveActionConfirmed { get; set; }

@@ -49,10 +49,10 @@ public partial class AnalyzingScreen : UserControl
             bob.Y = Math.Sin(t * 2 * Math.PI * 0.4) * 4.0;
 
         // Phase dots: staggered glow
-        var dots = new[] { D1, D2, D3 };
+        var dots = new[] { Dot1, Dot2, Dot3 };
         for (int i = 0; i < dots.Length; i++)
         {
-            // Each dot lags the previous by 0.40 rad, so the glow travels D1 to D3.
+            // Each dot lags the previous by 0.40 rad, so the glow travels Dot1 to Dot3.
             double phase = Math.Sin(t * 1.6 - i * 0.40);
             // Maps the sine's -1..1 onto opacity 0.30..1.0; phase 0 gives 0.65.
             dots[i].Opacity = 0.30 + 0.70 * ((phase + 1.0) / 2.0);

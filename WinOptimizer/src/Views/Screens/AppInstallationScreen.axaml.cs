@@ -73,8 +73,8 @@ public partial class AppInstallationScreen : UserControl
 
         // Wash opacity swings between 0.58 and 0.74, since sin+1 spans 0 to 2 and times 0.08 gives
         // 0 to 0.16; one cycle takes 12.5 seconds.
-        AmbientWash.Opacity = 0.58 + (Math.Sin(seconds * 2 * Math.PI * 0.08) + 1f) * 0.08;
+        AmbientWash.Opacity = 0.58 + (Math.Sin(seconds * 2 * Math.PI * 0.08) + 1) * 0.08;
         // The dot pulses between 0.72 and 1.0, about every 1.43 seconds.
-        OnlineDot.Opacity = 0.72 + (Math.Sin(seconds * 2 * Math.PI * 0.70) + 1f) * 0.14;
+        OnlineDot.Opacity = 0.72 + (Math.Sin(seconds * 2 * Math.PI * 0.70) + 1) * 0.14;
     }
 }

@@ -6,11 +6,8 @@ using Avalonia.Platform;
 namespace WinOptimizer.Views.Screens;
 
 /// <summary>
-/// Icones das marcas de antivirus e ferramentas de limpeza. Estes produtos nao registram o
-/// executavel nas chaves Uninstall, entao o que aparece no Gerenciador removivel e o app --
-/// e o icone tem de vir dele. Resolve pelo nome exibido, e devolve null quando a marca nao
-/// esta mapeada, caso em que quem chama cai no icone generico (que e a resposta honesta: nao
-/// sabemos do que se trata, e nao adiantaria achar que e uma suite inteira).
+/// Brand icons for antivirus products and cleaning tools, resolved by display name. Returns null
+/// when the brand is not mapped, and the caller then falls back to the generic icon.
 /// </summary>
 internal static class BrandIcons
 {

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
@@ -46,7 +47,7 @@ public partial class InstallPhase1Screen : UserControl
     /// Reacts to ViewModel property changes.
     /// Posts onto the UI thread.
     /// </summary>
-    private void OnVmPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    private void OnVmPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         // Only ProgressPercent redraws the gauge. The bound texts refresh through XAML bindings
         // instead.
@@ -186,7 +187,7 @@ public partial class InstallPhase1Screen : UserControl
     private static void BounceDot(Ellipse dot, double t, double phase)
     {
         var periodSec = 1.10;
-        // Phase is in seconds, so Dot2 and Dot3 trail Dot1 by 0.18 s and 0.36 s of a 1.10 s
+        // Phase is in seconds, so Dot2 and Dot3 run 0.18 s and 0.36 s ahead of Dot1 in a 1.10 s
         // period.
         var angle     = (t + phase) * 2 * Math.PI / periodSec % (2 * Math.PI);
         // Clamping the negative half of the sine to zero holds each dot still for half of every

@@ -109,7 +109,7 @@ public partial class LanguagePackDownloadScreen : UserControl
 
     private static void BounceDot(Ellipse dot, double t, double phase)
     {
-        // Each bounce lasts 1.1 s, and each dot lags the previous one by 0.18 s.
+        // Each bounce lasts 1.1 s, and each dot runs 0.18 s ahead of the previous one.
         var raw = ((t + phase) * 2 * Math.PI / 1.1) % (Math.PI * 2);
         // The negative half of the sine is clamped, so each dot rests between bounces.
         var lift = Math.Max(0, Math.Sin(raw));
